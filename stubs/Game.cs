@@ -1,4 +1,4 @@
-// Stand-in for the game's own classes (namespace Celeste) and its audio engine (FMOD.Studio), which
+// Stand-in for the game's own classes and its audio engine, which
 // can't be had here: only the members that src/ and the example call, each doing the plain work its
 // name and callers imply. Methods that src/ hooks run the attached hooks first (see Hooks.cs).
 // Trails and sounds are recorded (TrailManager.Snapshots, EventInstance.Started), not drawn or played.

@@ -1,4 +1,4 @@
-// Stand-in for the loader's generated hook classes (namespace On.Celeste), which can't be had here:
+// Stand-in for the loader's generated hook classes, which can't be had here:
 // for each game method that src/ hooks, the orig_/hook_ delegates and an event; `+=` adds a hook and
 // `-=` removes it. The stand-in's method runs its chain: the last hook added is called first, and
 // each orig calls the next one, down to the method's plain body. With none attached only the body runs.

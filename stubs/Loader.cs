@@ -1,4 +1,4 @@
-// Stand-in for the game's mod loader (namespaces Celeste.Mod, Celeste.Mod.Entities, Celeste.Mod.UI),
+// Stand-in for the game's mod loader,
 // which can't be had here: only the members that src/ and the example call. It builds a module's
 // options menu from its settings class and saves and loads the settings as YAML with YamlDotNet.
 using System;

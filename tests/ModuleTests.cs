@@ -9,7 +9,7 @@ using Xunit;
 namespace FollowerAddons.Tests;
 
 public class ModuleTests : Host {
-    /// <summary>Hooks attached to the stand-in's hook events and to Everest.Events.Player.OnSpawn.</summary>
+    /// <summary>Hooks attached to the stand-in's hook events and to the player spawn event.</summary>
     private static int AttachedHooks() {
         return typeof(On.Celeste.Follower).Assembly.GetTypes()
             .Where(type => type.Namespace == "On.Celeste" || type == typeof(Everest.Events.Player))
