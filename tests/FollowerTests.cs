@@ -39,11 +39,8 @@ public class FollowerTests : Host {
         other.Add(otherLeader);
         Level.Add(other);
         Key key = new();
-        Follower keyFollower = new();
         key.Add(new Image());
-        key.Add(keyFollower);
-        Level.Add(key);
-        otherLeader.GainFollower(keyFollower);
+        Following(key, otherLeader);
 
         Session.FollowerSizeOverride = 20f;
         Frames(1);
@@ -65,13 +62,10 @@ public class FollowerTests : Host {
         moon.OnPlayer(Player);
         StrawberrySeed seed = new();
         seed.Add(new Sprite());
-        Level.Add(seed);
-        Player.Leader.GainFollower(seed.Follower);
+        Following(seed, Player.Leader);
         Key key = new();
         key.Add(new Image());
-        key.Add(new Follower());
-        Level.Add(key);
-        Player.Leader.GainFollower(key.Get<Follower>());
+        Following(key, Player.Leader);
 
         Frames(12);
         Assert.Equal(10, TrailManager.Snapshots.Count);
@@ -157,10 +151,7 @@ public class FollowerTests : Host {
     public void FollowerWithNeitherSpriteNorImageIsLeftAlone() {
         Settings.MasterSwitch = true;
         Settings.FollowerScale = 15;
-        Key key = new() { Depth = 7 };
-        key.Add(new Follower());
-        Level.Add(key);
-        Player.Leader.GainFollower(key.Get<Follower>());
+        Key key = Following(new Key { Depth = 7 }, Player.Leader);
 
         Frames(12);
         Assert.Null(key.Get<FollowerAddonsModule.EntityDepthFinder>());

@@ -61,6 +61,15 @@ public class Host : IDisposable {
         return berry;
     }
 
+    /// <summary>Adds the entity to the level, with a Follower where it has none, and the leader gains it.</summary>
+    protected T Following<T>(T entity, Leader leader) where T : Entity {
+        if (entity.Get<Follower>() == null)
+            entity.Add(new Follower());
+        Level.Add(entity);
+        leader.GainFollower(entity.Get<Follower>());
+        return entity;
+    }
+
     protected void Frames(int count) {
         for (int i = 0; i < count; i++)
             Level.Update();

@@ -72,10 +72,7 @@ public class MapTests : Host {
         Settings.MasterSwitch = true;
         Settings.CollectSpeed = 1;
         Strawberry[] berries = { Carried(1), Carried(2) };
-        Key key = new();
-        key.Add(new Follower());
-        Level.Add(key);
-        Player.Leader.GainFollower(key.Get<Follower>());
+        Key key = Following(new Key(), Player.Leader);
         Trigger trigger = Load<Trigger>("CustomRegisterAreaCompleteTrigger", ("collectStrawberries", true), ("registerInSave", true));
         trigger.OnEnter(Player);
         Assert.All(berries, berry => Assert.True(berry.collected));

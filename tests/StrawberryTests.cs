@@ -123,16 +123,12 @@ public class StrawberryTests : Host {
 
     [Fact]
     public void StopSeedPoppingKeepsASeedFollowing() {
-        StrawberrySeed popped = new();
-        StrawberrySeed kept = new();
-        Level.Add(popped);
-        Player.Leader.GainFollower(popped.Follower);
+        StrawberrySeed popped = Following(new StrawberrySeed(), Player.Leader);
         Frames(40);
         Assert.False(popped.Follower.HasLeader);
 
-        Level.Add(kept);
-        Player.Leader.GainFollower(kept.Follower);
         Session.StopSeedPopping = true;
+        StrawberrySeed kept = Following(new StrawberrySeed(), Player.Leader);
         Frames(120);
         Assert.True(kept.Follower.HasLeader);
     }
