@@ -1,7 +1,7 @@
-// Stand-in for the game's own classes and its audio engine, which
-// can't be had here: only the members that src/ and the example call, each doing the plain work its
-// name and callers imply. Methods that src/ hooks run the attached hooks first (see Hooks.cs).
-// Trails and sounds are recorded (TrailManager.Snapshots, EventInstance.Started), not drawn or played.
+// Stand-in for the game's own classes and its audio engine, which can't be had here: only the
+// members that src/ and the example call, each doing the plain work its name and callers imply.
+// Methods that src/ hooks run the attached hooks first (see Hooks.cs). Trails and sounds are
+// recorded (TrailManager.Snapshots, EventInstance.Started), not drawn or played.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -432,24 +432,19 @@ namespace Celeste {
         public static SaveData Instance = new();
 
         public Assists Assists;
+        /// <summary>The completed sessions, each with its berries.</summary>
         public readonly List<Session> Completions = new();
-        public readonly HashSet<EntityID> Strawberries = new();
 
-        /// <summary>Records the completed session and its berries.</summary>
-        public void RegisterCompletion(Session session) {
-            Completions.Add(session);
-            Strawberries.UnionWith(session.Strawberries);
-        }
+        public void RegisterCompletion(Session session) => Completions.Add(session);
     }
 
+    /// <summary>The host calls OnEnter and OnLeave as the player walks in and out.</summary>
     public class Trigger : Entity {
-        public bool Triggered;
-
         public Trigger(EntityData data, Vector2 offset) : base(data.Position + offset) { }
 
-        public virtual void OnEnter(Player player) => Triggered = true;
+        public virtual void OnEnter(Player player) { }
 
-        public virtual void OnLeave(Player player) => Triggered = false;
+        public virtual void OnLeave(Player player) { }
     }
 
     public class TouchSwitch : Entity {

@@ -1,7 +1,7 @@
-// Stand-in for the loader's generated hook classes, which can't be had here:
-// for each game method that src/ hooks, the orig_/hook_ delegates and an event; `+=` adds a hook and
-// `-=` removes it. The stand-in's method runs its chain: the last hook added is called first, and
-// each orig calls the next one, down to the method's plain body. With none attached only the body runs.
+// Stand-in for the loader's generated hook classes, which can't be had here: for each game method
+// that src/ hooks, the orig_/hook_ delegates and an event; `+=` adds a hook and `-=` removes it.
+// The stand-in's method runs its chain: the last hook added is called first, and each orig calls
+// the next one, down to the method's plain body. With none attached only the body runs.
 using System;
 using Microsoft.Xna.Framework;
 using FMOD.Studio;

@@ -1,6 +1,6 @@
-// Stand-in for the game's mod loader,
-// which can't be had here: only the members that src/ and the example call. It builds a module's
-// options menu from its settings class and saves and loads the settings as YAML with YamlDotNet.
+// Stand-in for the game's mod loader, which can't be had here: only the members that src/ and the
+// example call. It builds a module's options menu from its settings class and saves and loads the
+// settings as YAML with YamlDotNet.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

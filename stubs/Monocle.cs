@@ -1,6 +1,6 @@
-// Stand-in for the game's engine library, which can't be had here: only the
-// members that src/ and the example call, written from those calls. Rendering draws nothing; an
-// outline is recorded in GraphicsComponent.Outlines instead.
+// Stand-in for the game's engine library, which can't be had here: only the members that src/ and
+// the example call, written from those calls. Rendering draws nothing; an outline is recorded in
+// GraphicsComponent.Outlines instead.
 using System;
 using System.Collections.Generic;
 using System.Linq;
