@@ -82,8 +82,8 @@ public class FollowerAddonsModule : EverestModule {
             orig.Invoke(self);
             return;
         }
-        List<Sprite> entiySprites = followable.Components.GetAll<Sprite>().ToList();
-        bool spritesExist = entiySprites.Count > 0;
+        List<Sprite> entitySprites = followable.Components.GetAll<Sprite>().ToList();
+        bool spritesExist = entitySprites.Count > 0;
         List<Image> entityImages = followable.Components.GetAll<Image>().ToList();
         bool imagesExist = entityImages.Count > 0;
         
@@ -118,7 +118,7 @@ public class FollowerAddonsModule : EverestModule {
         
         // What sorcery is this?! Null checks...
         if (depthFinderExists && scaleManagerExists) {
-            foreach (Sprite followerSprite in entiySprites) {
+            foreach (Sprite followerSprite in entitySprites) {
                 if (Settings.MasterSwitch && Settings.FollowerScale != 10 || Session.FollowerSizeOverride != 1f) {
                     scaleManager.scaleReset = false;
                 }
@@ -347,8 +347,8 @@ public class FollowerAddonsModule : EverestModule {
             orig.Invoke(self);
             return;
         }
-        List<Sprite> entiySprites = holdable.Components.GetAll<Sprite>().ToList();
-        bool spritesExist = entiySprites.Count > 0;
+        List<Sprite> entitySprites = holdable.Components.GetAll<Sprite>().ToList();
+        bool spritesExist = entitySprites.Count > 0;
         List<Image> entityImages = holdable.Components.GetAll<Image>().ToList();
         bool imagesExist = entityImages.Count > 0;
 
@@ -377,7 +377,7 @@ public class FollowerAddonsModule : EverestModule {
         bool scaleManagerExists = scaleManager != null;
         
         if (depthFinderExists && scaleManagerExists) {
-            foreach (Sprite holdableSprite in entiySprites) {
+            foreach (Sprite holdableSprite in entitySprites) {
                 if (Settings.MasterSwitch && Settings.HoldableScale != 10 || Session.HoldableSizeOverride != 1f) {
                     scaleManager.scaleReset = false;
                 }
