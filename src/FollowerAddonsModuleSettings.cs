@@ -122,7 +122,7 @@ public class FollowerAddonsModuleSettings : EverestModuleSettings
         MasterSwitchEntry.UnselectedColor = MasterSwitch ? Color.LawnGreen : Color.Red * 3f;
 
         MasterSwitchEntry.Change((bool master) => {
-            MasterSwitch = master ? true : false;
+            MasterSwitch = master;
         });
         MasterSwitchEntry.AddDescription(menu, Dialog.Clean("MODSETTING_MASTERSWITCH_CONTEXT"));
     }
@@ -155,12 +155,12 @@ public class FollowerAddonsModuleSettings : EverestModuleSettings
 
         LeniencyOptionsEntry.Add(KeepOnDeathEntry = new TextMenu.OnOff(Dialog.Clean("MODSETTING_KEEPONDEATH"), KeepOnDeath));
         KeepOnDeathEntry.Change((bool keepOnDeath) => {
-            KeepOnDeath = keepOnDeath ? true : false;
+            KeepOnDeath = keepOnDeath;
         });
 
         LeniencyOptionsEntry.Add(StopSeedPoppingEntry = new TextMenu.OnOff(Dialog.Clean("MODSETTING_STOPSEEDPOPPING"), StopSeedPopping));
         StopSeedPoppingEntry.Change((bool stopPop) => {
-            StopSeedPopping = stopPop ? true : false;
+            StopSeedPopping = stopPop;
         });
 
         // The label pluralises every count except 1, e.g. "1 Follower" and "0 Followers".
@@ -188,7 +188,7 @@ public class FollowerAddonsModuleSettings : EverestModuleSettings
 
         CosmeticOptionsEntry.Add(CreateFollowerTrailsEntry = new TextMenu.OnOff(Dialog.Clean("MODSETTING_CREATEFOLLOWERTRAILS"), CreateFollowerTrails));
         CreateFollowerTrailsEntry.Change((bool createTrail) => {
-            CreateFollowerTrails = createTrail ? true : false;
+            CreateFollowerTrails = createTrail;
         });
 
         // Shows the stored tenths as a multiplier, so 15 reads as "1.5x".
@@ -200,7 +200,7 @@ public class FollowerAddonsModuleSettings : EverestModuleSettings
         CosmeticOptionsEntry.Add(new TextMenu.SubHeader(Dialog.Clean("MODSETTING_HEADER_HOLDABLE"), false));
         CosmeticOptionsEntry.Add(CreateHoldableTrailsEntry = new TextMenu.OnOff(Dialog.Clean("MODSETTING_CREATEHOLDABLETRAILS"), CreateHoldableTrails));
         CreateHoldableTrailsEntry.Change((bool createTrail) => {
-            CreateHoldableTrails = createTrail ? true : false;
+            CreateHoldableTrails = createTrail;
         });
 
         // Same tenths scale as the follower slider.
@@ -213,19 +213,19 @@ public class FollowerAddonsModuleSettings : EverestModuleSettings
 
         CosmeticOptionsEntry.Add(StopHairFallEntry = new TextMenu.OnOff(Dialog.Clean("MODSETTING_STOPHAIRFALL"), StopHairFall));
         StopHairFallEntry.Change((bool fall) => {
-            StopHairFall = fall ? true : false;
+            StopHairFall = fall;
         });
 
         CosmeticOptionsEntry.Add(new TextMenu.SubHeader(Dialog.Clean("MODSETTING_HEADER_OTHER"), false));
 
         CosmeticOptionsEntry.Add(IncreaseDepthEntry = new TextMenu.OnOff(Dialog.Clean("MODSETTING_INCREASEDEPTH"), IncreaseDepth));
         IncreaseDepthEntry.Change((bool increase) => {
-            IncreaseDepth = increase ? true : false;
+            IncreaseDepth = increase;
         }).AddDescription(CosmeticOptionsEntry, menu, Dialog.Clean("MODSETTING_INCREASEDEPTH_CONTEXT"));
         
         CosmeticOptionsEntry.Add(StopHeartCollectEntry = new TextMenu.OnOff(Dialog.Clean("MODSETTING_STOPHEARTCOLLECT"), StopHeartCollect));
         StopHeartCollectEntry.Change((bool stopCollect) => {
-            StopHeartCollect = stopCollect ? true : false;
+            StopHeartCollect = stopCollect;
         });
     }
 
@@ -245,7 +245,7 @@ public class FollowerAddonsModuleSettings : EverestModuleSettings
         ExperimentalOptionsEntry.Add(EvenIfGoldenEntry = new TextMenu.OnOff(Dialog.Clean("MODSETTING_EVENIFGOLDEN"), EvenIfGolden));
         EvenIfGoldenEntry.AddDescription(ExperimentalOptionsEntry, menu, Dialog.Clean("MODSETTING_EVENIFGOLDEN_CONTEXT"));
         EvenIfGoldenEntry.Change((bool doOverride) => {
-            EvenIfGolden = doOverride ? true : false;
+            EvenIfGolden = doOverride;
         });
 
         ExperimentalOptionsEntry.Add(SessionStrawberriesEntry = new TextMenu.OnOff(Dialog.Clean("MODSETTING_SESSIONSTRAWBERRIES"), SessionStrawberries));

@@ -19,7 +19,7 @@ namespace Celeste.Mod.FollowerAddons.Triggers {
             onlyOnce = data.Bool("onlyOnce");
             // The flag name includes the entity ID, so each placed trigger is tracked separately
             // in the session.
-            _flag = $"fa_customregisterareacompletetrigger_{ID.ToString()}";
+            _flag = $"fa_customregisterareacompletetrigger_{ID}";
         }
 
         public override void OnEnter(Player player) {
