@@ -539,8 +539,8 @@ public class FollowerAddonsModule : EverestModule {
                         // The sideways bend grows with distance and is clamped. For example, 68 px
                         // maps halfway between 16 and 120, giving a bend of 56 px, with a random
                         // side.
-                        float div = Calc.ClampedMap(dist, 16f, 16f * 7.5f, 16f, 16f * 6f);
-                        Vector2 winding = start + dir * 16f + Calc.Perpendicular(dir) * div * Calc.Random.Choose(1, -1);
+                        float bend = Calc.ClampedMap(dist, 16f, 16f * 7.5f, 16f, 16f * 6f);
+                        Vector2 winding = start + dir * 16f + Calc.Perpendicular(dir) * bend * Calc.Random.Choose(1, -1);
                         SimpleCurve curve = new SimpleCurve(follower.Entity.Position, start, winding);
                         // Duration is the distance divided by 100, capped at 2 s: 150 px takes 1.5
                         // s and 300 px takes 2 s.
@@ -649,19 +649,19 @@ public class FollowerAddonsModule : EverestModule {
         // The original loads first so the player entity exists to be searched for.
         orig.Invoke(self, playerIntro, isFromLoader);
         Player player = self.Entities.FindFirst<Player>();
-        List<string> StoredStrawberries = Session.StoredStrawberries.Distinct().ToList(); // Distinct accounts for case 2 of key deletion.
+        List<string> storedStrawberries = Session.StoredStrawberries.Distinct().ToList(); // Distinct accounts for case 2 of key deletion.
 
         // Berries are added only when loading from the loader, not on room transitions within the
         // level.
-        if (!Settings.SessionStrawberries || !Settings.MasterSwitch || !isFromLoader || player == null || StoredStrawberries == null) {
+        if (!Settings.SessionStrawberries || !Settings.MasterSwitch || !isFromLoader || player == null || storedStrawberries == null) {
             // For some reason Strawberry keys being applied on startup makes them disappear when backtracking to previous rooms until you leave again.
             return;
         }
         
-        for (int i = 0; i < StoredStrawberries.Count; i++) {
+        for (int i = 0; i < storedStrawberries.Count; i++) {
             // Each berry is rebuilt from its key alone, with empty entity data, at the player's
             // position. Duplicate keys spawn only one berry.
-            Strawberry strawberry = new Strawberry(new EntityData(), player.Position, new EntityID { Key = StoredStrawberries[i] });
+            Strawberry strawberry = new Strawberry(new EntityData(), player.Position, new EntityID { Key = storedStrawberries[i] });
             self.Add(strawberry);
         }
     }
