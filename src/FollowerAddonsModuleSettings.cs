@@ -146,7 +146,7 @@ public class FollowerAddonsModuleSettings : EverestModuleSettings
         var enumValues = Enum.GetValues(typeof(CollectSpeeds));
         // Sorting keeps slider index i on the i-th enum value. For example, 1 builds the key
         // MODSETTING_STRAWBERRYCOLLECTSPEED_PREVENT.
-        Array.Sort((int[])enumValues);
+        Array.Sort(enumValues);
         // The range is 0..Length-1, which is 0..2 for the three speeds.
         LeniencyOptionsEntry.Add(CollectSpeedEntry = new TextMenu.Slider(Dialog.Clean("MODSETTING_STRAWBERRYCOLLECTSPEED"), (int i) => Dialog.Clean($"MODSETTING_STRAWBERRYCOLLECTSPEED_{enumValues.GetValue(i)}".ToUpper()), 0, enumValues.Length - 1, CollectSpeed));
         CollectSpeedEntry.Change((int speed) => {
